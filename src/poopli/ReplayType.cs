@@ -215,7 +215,7 @@ namespace Replay {
 			}
 
 			string guideHEADER = Encoding.Default.GetString(byteArray);
-			int guideLength = (guideHEADER.LastIndexOf("#####") - 29) - (guideHEADER.IndexOf("#####") + 29);
+			int guideLength = (guideHEADER.LastIndexOf("#####") - 22) - (guideHEADER.IndexOf("#####") + 29);
 			byte[] guideArray = new byte[guideLength];
 			Array.Copy(byteArray, guideHEADER.IndexOf("#####") + 29, guideArray, 0, guideLength);
 			return guideArray;
