@@ -191,7 +191,13 @@ namespace Replay {
 				}
 				int byteArrayMarker = 0;
 				while (parsingGuide) {
+					//a chunk's size line may come in pieces: read on until it is whole, or ends short
 					int rb = replayStream.Read(readjunk, 0, 10);
+					int more = rb;
+					while(more > 0 && rb < 10 && readjunk[rb - 1] != 10) {
+						more = replayStream.Read(readjunk, rb, 10 - rb);
+						rb += more;
+					}
 					if(rb < 10) {
 						parsingGuide = false;
 						break;
@@ -210,7 +216,9 @@ namespace Replay {
 					byteArray = GrowArray(byteArray, buf.Length);
 					Array.Copy(buf, 0, byteArray, byteArrayMarker, buf.Length);
 					byteArrayMarker += buf.Length;
-					replayStream.Read(buf, 0, 2);
+					if(replayStream.Read(buf, 0, 2) == 1) {
+						replayStream.Read(buf, 1, 1);
+					}
 				}
 			}
 

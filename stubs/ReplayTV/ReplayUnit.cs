@@ -15,6 +15,8 @@ namespace ReplayTV {
 		private static readonly int[] at5000 = {580, 0, 116, 124, 128, 132, 32, 140, 148};
 		private const int headerSize = 64;
 		public byte[] guide;
+		// milliseconds between the pieces of each chunk, as a slow network delivers them; 0 sends each chunk whole
+		public int pause;
 		private TcpListener listener;
 
 		public ReplayUnit(int model, string schedule) {
@@ -73,6 +75,7 @@ namespace ReplayTV {
 				} catch(SocketException) {
 					return;
 				}
+				client.NoDelay = true;
 				using(client) {
 					Answer(client.GetStream());
 				}
@@ -100,7 +103,12 @@ namespace ReplayTV {
 				Write(chunk, Encoding.ASCII.GetBytes(length.ToString("x8") + "\r\n"));
 				chunk.Write(data, offset, length);
 				Write(chunk, Encoding.ASCII.GetBytes("\r\n"));
-				Write(stream, chunk.ToArray());
+				byte[] bytes = chunk.ToArray();
+				int[] cuts = (pause > 0) ? new[] {0, 4, bytes.Length - 1, bytes.Length} : new[] {0, bytes.Length};
+				for(int x = 1; x < cuts.Length; x++) {
+					stream.Write(bytes, cuts[x - 1], cuts[x] - cuts[x - 1]);
+					Thread.Sleep(pause);
+				}
 			}
 			Write(stream, Encoding.ASCII.GetBytes("0\r\n\r\n"));
 		}

@@ -41,6 +41,9 @@ namespace poopli.Tests {
 			Assert.Equal(unit.guide, File.ReadAllBytes("den.guide"));
 			Assert.True(entries[2].Priority > entries[0].Priority);
 			Assert.True(entries[0].Priority > entries[1].Priority);
+			unit.pause = 20;
+			Assert.Equal(3, Served(unit, "slow").Length);
+			Assert.Equal(unit.guide, File.ReadAllBytes("slow.guide"));
 		}
 
 		[Fact]
