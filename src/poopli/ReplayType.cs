@@ -85,7 +85,7 @@ namespace Replay {
 			if(this.Guaranteed != 0) {
 				Priority += 1;
 			}
-			Priority += (double)(this.createTime / 10000000000.0);
+			Priority += this.createTime / 10000000000.0;
 		}
 	}
 
