@@ -169,7 +169,7 @@ namespace Replay {
 			TcpClient replayClient = new TcpClient(replayip, 80);
 			NetworkStream replayStream = replayClient.GetStream();
 			DateTime UnixOffset = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-			string httpStartGuide = string.Format("GET /http_replay_guide-get_snapshot?guide_file_name={1}&serial_no=RTV4080K0000000000 HTTP/1.1\r\nHost: {0}\r\n\r\n", replayip, ((DateTime.Now.Ticks - UnixOffset.Ticks) /10000000));
+			string httpStartGuide = string.Format("GET /http_replay_guide-get_snapshot?guide_file_name={1}&serial_no=RTV4080K0000000000 HTTP/1.1\r\nHost: {0}\r\n\r\n", replayip, ((DateTime.Now.Ticks - UnixOffset.Ticks) / TimeSpan.TicksPerSecond));
 			if(replayStream.CanWrite) {
 				byte[] tmpBuffer = Encoding.UTF8.GetBytes(httpStartGuide);
 				replayStream.Write(tmpBuffer, 0, tmpBuffer.Length);
